@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using Web_Project.Model;
+
+namespace Web_Project.Controllers
+{
+    public class HomeController : Controller
+    {
+        private Database1Entities5 db = new Database1Entities5();
+
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        public ActionResult SignUp()
+        {
+            return View();
+        }
+
+        public ActionResult Login()
+        {
+            return View();
+        }
+
+        public ActionResult Logout()
+        {
+            Session["username"] = null;
+            Session["user_id"] = null;
+            return RedirectToAction("Login", "Account");
+        }
+
+        public ActionResult AddNewPatient()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+
+            return View();
+        }
+
+
+        [HttpPost]
+        public ActionResult AddNewPatient(patient p)
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            if (ModelState.IsValid)
+            {
+                p.date = (DateTime.Now).ToString("yyyy-MM-dd");
+                p.addedby = Int32.Parse(Session["user_id"].ToString());
+
+                if (p.patient_phone.Length != 11 || p.patient_age>150)
+                {
+                    return View(p);
+                }
+
+                db.patients.Add(p);
+                db.SaveChanges();
+                int max = db.patients.Max(m => m.patient_Id);
+                return RedirectToAction("addnewpatienttests", new { patient_id = max, patient_name=p.patient_name });
+            }
+            p.patient_phone = "";
+
+            return View(p);
+        }
+
+        public ActionResult AddNewPatientTests()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            List<test_table> ts = db.test_table.Where(s => s.isAvailable == "y").ToList();
+
+            return View(ts);
+        }
+
+        public JsonResult addTestForPatient()
+        {
+            Table t = new Table();
+            t.patient_id = Int32.Parse(Request["patient_id"]);
+            t.test_id = Int32.Parse(Request["testid"]);
+            test_table tes = db.test_table.Find(t.test_id);
+            t.test_rate = tes.test_rate;
+            t.test_name = tes.test_name;
+            db.Tables.Add(t);
+            if (db.SaveChanges() > 0)
+            {
+                return Json(true, JsonRequestBehavior.AllowGet);
+            }
+            else
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+        }
+
+        public JsonResult getPatientTests()
+        {
+            int id = Int32.Parse(Request["patient_id"]);
+            var query = from p in db.patients
+                        join t in db.Tables on p.patient_Id equals t.patient_id
+                        where p.patient_Id == id
+                        select new
+                        {
+                            test_id = t.test_id,
+                            test_name = t.test_name,
+                            test_rate = t.test_rate
+                        };
+            var queryRes = query.ToList();
+            return Json(queryRes, JsonRequestBehavior.AllowGet);
+        }
+
+        public JsonResult getPatientSpecificTests()
+        {
+            int id = Int32.Parse(Request["patient_id"]);
+            string testname = Request["testname"];
+            var query = from p in db.patients
+                        join t in db.Tables on p.patient_Id equals t.patient_id
+                        where p.patient_Id == id && t.test_name.StartsWith(testname)
+                        select new
+                        {
+                            test_id = t.test_id,
+                            test_name = t.test_name,
+                            test_rate = t.test_rate
+                        };
+            var queryRes = query.ToList();
+            return Json(queryRes, JsonRequestBehavior.AllowGet);
+        }
+
+        public ActionResult deletePatientTest()
+        {
+            int id = Int32.Parse(Request["testid"]);
+            int id1 = Int32.Parse(Request["patientid"]);
+            Table t = db.Tables.Find(id);
+            db.Tables.Remove(t);
+            db.SaveChanges();
+            return RedirectToAction("editnewpatient", new { patient_id = id1 });
+        }
+
+        public ActionResult EditNewPatient()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            if (Request["patient_id"] == "" || Request["patient_id"] == null)
+            {
+                return RedirectToAction("SearchExistPatient", "home");
+            }
+            int patient_id = Int32.Parse(Request["patient_id"]);
+
+            patient p1 = db.patients.Find(patient_id);
+            if (p1 == null)
+            {
+                return RedirectToAction("SearchExistPatient", "home");
+            }
+            List<Table> tes = db.Tables.Where(pat => pat.patient_id == patient_id).ToList();
+            patientsandtests t1 = new patientsandtests();
+            t1.p = new patient();
+            t1.p = p1;
+            t1.t = tes;
+            return View(t1);
+        }
+
+
+        [HttpPost]
+        public ActionResult EditNewPatient(patient p)
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            if (ModelState.IsValid)
+            {
+                if (p.patient_name.Equals("") || p.patient_phone.Equals("") || p.patient_age.ToString().Equals(""))
+                {
+                    return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
+                }
+                if (p.patient_phone.Length != 11 || p.patient_age > 150)
+                {
+                    return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
+                }
+                patient p3 = db.patients.Find(p.patient_Id);
+                p3.date = (DateTime.Now).ToString("yyyy-MM-dd");
+                p3.patient_name = p.patient_name;
+                p3.patient_phone = p.patient_phone;
+                p3.patient_gender = p.patient_gender;
+                p3.patient_age = p.patient_age;
+                db.SaveChanges();
+                return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
+            }
+            p.patient_phone = "";
+
+            return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
+        }
+
+        
+
+        public ActionResult UpdatePatientTests()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            return View();
+        }
+
+        public ActionResult SearchExistPatient()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            int user_id = Int32.Parse(Session["user_id"].ToString());
+            List<patient> p = db.patients.Where(s => s.addedby == user_id).ToList();
+            return View(p);
+        }
+
+        public JsonResult getPatient()
+        {
+            String patient_name = Request["patient_name"];
+            int user_id = Int32.Parse(Session["user_id"].ToString());
+            if (patient_name.Equals(""))
+            {
+                List<patient> p = db.patients.Where(s => s.addedby == user_id).ToList();
+                return Json(p, JsonRequestBehavior.AllowGet);
+            }
+            var ee = db.patients.Where(s => s.patient_name.StartsWith(patient_name) && s.addedby == user_id);
+            return Json(ee, JsonRequestBehavior.AllowGet);
+        }
+
+
+
+
+
+        public ActionResult AllTestRates()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            return View();
+        }
+
+        public ActionResult DashBoard()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+
+
+            var query = from p in db.patients
+                        join pt in db.Tables on p.patient_Id equals pt.patient_test_id
+                        select new { p };
+
+            var query2 = from p in db.patients
+                         join pt in db.Tables on p.patient_Id equals pt.patient_test_id
+                         group pt by new { pt.patient_id } into g
+                         select new { amount = g.Sum(t => t.test_rate) };
+
+
+            var query3 = query.ToList();
+            var query4 = query2.ToList();
+            List<Model.dashboard> d = new List<Model.dashboard>();
+            var times = query3.Zip(query4, (n, w) => new { data1 = n, data = w });
+            foreach (var item in times)
+            {
+                dashboard t = new dashboard();
+                t.p = new patient();
+                t.p.patient_Id = item.data1.p.patient_Id;
+                t.p.patient_name = item.data1.p.patient_name;
+                t.p.patient_phone = item.data1.p.patient_phone;
+                t.p.patient_age = item.data1.p.patient_age;
+                t.p.patient_gender = item.data1.p.patient_gender;
+                t.amount = (int)item.data.amount;
+                d.Add(t);
+            }
+            return View(d);
+        }
+
+        [HttpPost]
+        public ActionResult authenticateUser()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            string username = Request["nam"];
+            string password = Request["pwd"];
+            if (username.Equals("demo_user"))
+            {
+                if (password.Equals("PASSWORD_PLACEHOLDER"))
+                {
+                    return RedirectToAction("DashBoard", "Home");
+                }
+                return RedirectToAction("Login", "Account");
+            }
+            return RedirectToAction("Login", "Account");
+        }
+
+        public ActionResult TestRates()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            var query = from t in db.test_table
+                        select t;
+
+            return View(query.ToList());
+        }
+
+        public ActionResult AddPatient()
+        {
+            return View();
+        }
+
+        public ActionResult AddPatientTests()
+        {
+            return View();
+        }
+
+        public ActionResult SearchPatient()
+        {
+            return View();
+        }
+
+        public ActionResult EditPatient()
+        {
+            return View();
+        }
+
+        public ActionResult EditPatientTests()
+        {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            return View();
+        }
+    }
+}
