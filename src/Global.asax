@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Web_Project.MvcApplication" Language="C#" %>
