@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the site on http://127.0.0.1:$PORT (default 8080): nginx in front of fastcgi-mono-server4, and the local
-# SMTP server that stands in for a real one (mail it receives goes to $RUN/mail.log). Ctrl-C stops all three.
+# SMTP server that stands in for a real one, on the port of the site's Web.config (mail it receives goes to
+# $RUN/mail.log). Ctrl-C stops all three.
 # SITE is the built site folder (default src), RUN the folder for logs, temp files and mail (default run).
 set -e
 cd "$(dirname "$0")"
@@ -8,7 +9,8 @@ SITE=$(realpath "${SITE:-src}"); RUN=$(mkdir -p "${RUN:-run}/tmp" && realpath "$
 [ -f "$SITE/App_Data/Database1.sqlite" ] || sqlite3 "$SITE/App_Data/Database1.sqlite" < "$SITE/App_Data/schema.sql"
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 trap exit INT TERM
-/usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 >> "$RUN/mail.log" 2>&1 &
+SMTP=$(grep -o 'port="[0-9]*"' "$SITE/Web.config" | tr -dc 0-9)
+/usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:$SMTP >> "$RUN/mail.log" 2>&1 &
 TMPDIR="$RUN/tmp" MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$((PORT + 1000)) > "$RUN/mono.log" 2>&1 &
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;

@@ -5,6 +5,7 @@ set -u; shopt -s nocasematch
 cd "$(dirname "$0")"
 dotnet build src -nologo -v q -clp:ErrorsOnly || exit 1
 T=$(mktemp -d); cp -r src "$T/site"; rm -f "$T/site/App_Data/"*.sqlite
+sed -i 's/port="2525"/port="3525"/' "$T/site/Web.config"
 PORT=8089 SITE="$T/site" RUN="$T/run" ./start.sh > "$T/start.log" 2>&1 &
 trap 'kill $!; wait; rm -rf "$T"' EXIT
 B=http://127.0.0.1:8089 J=a passed=0 failed=0
@@ -21,6 +22,28 @@ check "Index in the layout" "<title>Home - .*<nav>.*Login" "$(get Home/Index)"
 check "pages behind the login" "302 .*/Account/Login" "$(to Home/SearchExistPatient)"
 check "an action that throws" "<title>Error - .*an error occurred" "$(get Admin/specificTest)"
 check "Web API under /api/" '^\{"Message":"No HTTP resource' "$(get api/nothing)"
+
+# accounts
+check "sign up: wrong admin password" "^\"Administrator Password is Incorrect.\"$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=x")"
+check "sign up: no user then" "^true$" "$(get "Account/ifUsernameAvailable?user=ann")"
+check "sign up" "^true$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=admin")"
+check "sign up: username taken" "^false$" "$(get "Account/ifUsernameAvailable?user=ann")"
+check "log in: wrong password" "^false$" "$(get "Account/authenticateUser?nam=ann&pwd=p2")"
+check "log in" "^true$" "$(get "Account/authenticateUser?nam=ann&pwd=p1")"
+check "Login sends a logged-in user on" "302 .*/Home/SearchExistPatient$" "$(to Account/Login)"
+check "demo log in" "302 .*/Home/DashBoard$" "$(to Home/authenticateUser -d "nam=demo_user&pwd=PASSWORD_PLACEHOLDER")"
+check "demo log in: another pair" "302 .*/Account/Login$" "$(to Home/authenticateUser -d "nam=demo_user&pwd=p1")"
+to Account/Logout > /dev/null
+check "log out" "302 .*/Account/Login$" "$(to Home/SearchExistPatient)"
+check "recovery: wrong colour" "^false$" "$(get "Account/confirmRecovery?username=ann&color=blue")"
+check "recovery" "^true$" "$(get "Account/confirmRecovery?username=ann&color=red")"
+check "recovery: another username" "^false$" "$(get "Account/updatePasswrd?username=bob&pwd=p3")"
+check "recovery: new password" "^true$" "$(get "Account/updatePasswrd?username=ann&pwd=p3")"
+check "recovery: old password refused" "^false$" "$(get "Account/authenticateUser?nam=ann&pwd=p1")"
+check "recovery: new password logs in" "^true$" "$(get "Account/authenticateUser?nam=ann&pwd=p3")"
+check "contact us" "^true$" "$(get "Account/sendEmail?name=Ann&emailfrom=ann@example.org&subject=Hi&message=Results%20ready%3F")"
+sleep 1
+check "contact us: mail received" "Results ready\?.*ann@example.org" "$(cat "$T/run/mail.log")"
 
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
