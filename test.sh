@@ -22,6 +22,10 @@ check "Index in the layout" "<title>Home - .*<nav>.*Login" "$(get Home/Index)"
 check "pages behind the login" "302 .*/Account/Login" "$(to Home/SearchExistPatient)"
 check "an action that throws" "<title>Error - .*an error occurred" "$(get Admin/specificTest)"
 check "Web API under /api/" '^\{"Message":"No HTTP resource' "$(get api/nothing)"
+for p in Account/Login Account/SignUp Home/SignUp Home/Login Account/ForgetPassword Account/UpdatePassword \
+    Account/ContactUs Patient/Index; do
+    check "page $p" "^200 $" "$(to $p)"
+done
 
 # accounts
 check "sign up: wrong admin password" "^\"Administrator Password is Incorrect.\"$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=x")"
@@ -44,6 +48,25 @@ check "recovery: new password logs in" "^true$" "$(get "Account/authenticateUser
 check "contact us" "^true$" "$(get "Account/sendEmail?name=Ann&emailfrom=ann@example.org&subject=Hi&message=Results%20ready%3F")"
 sleep 1
 check "contact us: mail received" "Results ready\?.*ann@example.org" "$(cat "$T/run/mail.log")"
+
+# laboratory tests
+check "add a test" "^true$" "$(get "Admin/Add_Test?testname=Blood%20count&testrate=100")"
+check "add a test: name taken" "^true$" "$(get "Admin/testAlreadyExist?testname=Blood%20count")"
+get "Admin/Add_Test?testname=Sugar&testrate=40" > /dev/null
+check "edit: by prefix" '^\[\{"test_id":1,"test_name":"Blood count","test_rate":100,[^]]*\]$' "$(get "Admin/Edit_Test?testname=blo")"
+check "edit: empty name lists all" '"Blood count".*"Sugar"' "$(get "Admin/Edit_Test?testname=")"
+get "Admin/updateTest?testid=2&testname=Glucose&testrate=45" > /dev/null
+check "edit" '"test_id":2,"test_name":"Glucose","test_rate":45' "$(get "Admin/specificTest?testid=2")"
+check "delete" "^true$" "$(get "Admin/deleteTest?testid=2")"
+check "delete: gone" "^false$" "$(get "Admin/specificTest?testid=2")"
+check "delete: not in the rates" "^0$" "$(get Admin/AllTestRates | grep -c Glucose)"
+check "delete: Home/TestRates keeps it" "<td>Glucose</td><td>45</td>" "$(get Home/TestRates)"
+get "Admin/Add_Test?testname=Glucose&testrate=50" > /dev/null
+check "add a deleted name again" '"test_id":2,"test_name":"Glucose","test_rate":50' "$(get "Admin/specificTest?testid=2")"
+for p in Admin/AddNewTest Admin/EditExistTest Admin/DeleteExistTest Admin/AllTestRates Home/AllTestRates; do
+    check "page $p" "^200 $" "$(to $p)"
+done
+check "pages list the tests" "Blood count.*Blood count.*Blood count" "$(get Admin/EditExistTest; get Admin/DeleteExistTest; get Admin/AllTestRates)"
 
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
