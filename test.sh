@@ -68,5 +68,37 @@ for p in Admin/AddNewTest Admin/EditExistTest Admin/DeleteExistTest Admin/AllTes
 done
 check "pages list the tests" "Blood count.*Blood count.*Blood count" "$(get Admin/EditExistTest; get Admin/DeleteExistTest; get Admin/AllTestRates)"
 
+# patients
+P="patient_gender=Male&patient_age=30&patient_phone=03001234567"
+check "add a patient" "302 .*/Home/addnewpatienttests\?patient_id=1&patient_name=Aa$" "$(to Home/AddNewPatient -d "patient_name=Aa&$P")"
+check "add: stored by the user" '^\[\{"patient_Id":1,"patient_name":"Aa",.*"addedby":1\}\]$' "$(get "Home/getPatient?patient_name=")"
+check "add: name required" "Patient(&#39;|')s Name is required" "$(get Home/AddNewPatient -d "patient_name=&$P")"
+to Home/AddNewPatient -d "patient_name=Ab&patient_age=30&patient_phone=0300123" > /dev/null
+to Home/AddNewPatient -d "patient_name=Ac&patient_age=151&patient_phone=03001234567" > /dev/null
+check "add: nothing stored on bad input" '^\[\{"patient_Id":1,[^]]*\]$' "$(get "Home/getPatient?patient_name=")"
+to Home/AddNewPatient -d "patient_name=Bb&$P" > /dev/null
+get "Admin/Add_Test?testname=Urine&testrate=250" > /dev/null
+get "Admin/Add_Test?testname=Iron&testrate=40" > /dev/null
+check "assign a test" "^true$" "$(get "Home/addTestForPatient?patient_id=1&testid=1")"
+for pt in 2:4 1:3 1:2; do get "Home/addTestForPatient?patient_id=${pt%:*}&testid=${pt#*:}" > /dev/null; done
+check "assign: the patient's tests" '^\[\{"test_id":1,"test_name":"Blood count","test_rate":100\},\{"test_id":3,"test_name":"Urine","test_rate":250\},\{"test_id":2,"test_name":"Glucose","test_rate":50\}\]$' "$(get "Home/getPatientTests?patient_id=1")"
+check "assign: by prefix" '^\[\{"test_id":3,"test_name":"Urine","test_rate":250\}\]$' "$(get "Home/getPatientSpecificTests?patient_id=1&testname=ur")"
+check "remove a test" "302 .*/Home/editnewpatient\?patient_id=1$" "$(to "Home/deletePatientTest?testid=4&patientid=1")"
+check "remove: that row only" '^\[\{"test_id":1,[^]]*\},\{"test_id":3,[^]]*\}\]$' "$(get "Home/getPatientTests?patient_id=1")"
+check "edit a patient" "302 .*/Home/editnewpatient\?patient_id=2$" "$(to Home/EditNewPatient -d "patient_Id=2&patient_name=Bob&patient_gender=Female&patient_age=41&patient_phone=03007654321")"
+check "edit: stored" '"patient_name":"Bob","patient_gender":"Female","patient_age":41,"patient_phone":"03007654321"' "$(get "Home/getPatient?patient_name=bo")"
+check "edit page" 'value="Bob".*<td>Iron</td>.*deletePatientTest\?testid=2&patientid=2' "$(get "Home/EditNewPatient?patient_id=2")"
+check "dashboard" "Aa</a></td><td>03001234567</td><td>350</td>.*Bob</a></td><td>03007654321</td><td>40</td>" "$(get Home/DashBoard)"
+check "dashboard: a patient once" "^2$" "$(get Home/DashBoard | grep -c EditNewPatient)"
+for p in Home/Index Home/AddNewPatient "Home/AddNewPatientTests?patient_id=1" Home/SearchExistPatient Home/UpdatePatientTests \
+    Home/AddPatient Home/AddPatientTests Home/SearchPatient Home/EditPatient Home/EditPatientTests; do
+    check "page $p" "^200 $" "$(to "$p")"
+done
+J=b
+get "Account/addAdmin?name=Cy&user=cy&pass=p&color=red&admin_passwd=admin" > /dev/null
+get "Account/authenticateUser?nam=cy&pwd=p" > /dev/null
+check "search: another user sees none" '^\[\]$' "$(get "Home/getPatient?patient_name=")"
+check "search page: another user sees none" "^0$" "$(get Home/SearchExistPatient | grep -c Bob)"
+
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]

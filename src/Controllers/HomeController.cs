@@ -257,13 +257,14 @@ namespace Web_Project.Controllers
             }
 
 
-            var query = from p in db.patients
-                        join pt in db.Tables on p.patient_Id equals pt.patient_test_id
-                        select new { p };
+            var query = (from p in db.patients
+                        join pt in db.Tables on p.patient_Id equals pt.patient_id
+                        select new { p }).Distinct().OrderBy(x => x.p.patient_Id);
 
             var query2 = from p in db.patients
-                         join pt in db.Tables on p.patient_Id equals pt.patient_test_id
+                         join pt in db.Tables on p.patient_Id equals pt.patient_id
                          group pt by new { pt.patient_id } into g
+                         orderby g.Key.patient_id
                          select new { amount = g.Sum(t => t.test_rate) };
 
 
