@@ -22,7 +22,7 @@ check "Index in the layout" "<title>Home - .*<nav>.*Login" "$(get Home/Index)"
 check "pages behind the login" "302 .*/Account/Login" "$(to Home/SearchExistPatient)"
 check "an action that throws" "<title>Error - .*an error occurred" "$(get Admin/specificTest)"
 check "Web API under /api/" '^\{"Message":"No HTTP resource' "$(get api/nothing)"
-for p in Account/Login Account/SignUp Home/SignUp Home/Login Account/ForgetPassword Account/UpdatePassword \
+for p in account/login Account/SignUp Home/SignUp Home/Login Account/ForgetPassword Account/UpdatePassword \
     Account/ContactUs Patient/Index; do
     check "page $p" "^200 $" "$(to $p)"
 done
@@ -70,6 +70,7 @@ check "pages list the tests" "Blood count.*Blood count.*Blood count" "$(get Admi
 
 # patients
 P="patient_gender=Male&patient_age=30&patient_phone=03001234567"
+check "add: the form sends an id that binds" 'name="patient_Id" type="hidden" value="0"' "$(get Home/AddNewPatient)"
 check "add a patient" "302 .*/Home/addnewpatienttests\?patient_id=1&patient_name=Aa$" "$(to Home/AddNewPatient -d "patient_name=Aa&$P")"
 check "add: stored by the user" '^\[\{"patient_Id":1,"patient_name":"Aa",.*"addedby":1\}\]$' "$(get "Home/getPatient?patient_name=")"
 check "add: name required" "Patient(&#39;|')s Name is required" "$(get Home/AddNewPatient -d "patient_name=&$P")"
@@ -87,10 +88,10 @@ check "remove a test" "302 .*/Home/editnewpatient\?patient_id=1$" "$(to "Home/de
 check "remove: that row only" '^\[\{"test_id":1,[^]]*\},\{"test_id":3,[^]]*\}\]$' "$(get "Home/getPatientTests?patient_id=1")"
 check "edit a patient" "302 .*/Home/editnewpatient\?patient_id=2$" "$(to Home/EditNewPatient -d "patient_Id=2&patient_name=Bob&patient_gender=Female&patient_age=41&patient_phone=03007654321")"
 check "edit: stored" '"patient_name":"Bob","patient_gender":"Female","patient_age":41,"patient_phone":"03007654321"' "$(get "Home/getPatient?patient_name=bo")"
-check "edit page" 'value="Bob".*<td>Iron</td>.*deletePatientTest\?testid=2&patientid=2' "$(get "Home/EditNewPatient?patient_id=2")"
+check "edit page" 'value="Bob".*<td>Iron</td>.*deletePatientTest\?testid=2&patientid=2' "$(get "Home/editnewpatient?patient_id=2")"
 check "dashboard" "Aa</a></td><td>03001234567</td><td>350</td>.*Bob</a></td><td>03007654321</td><td>40</td>" "$(get Home/DashBoard)"
 check "dashboard: a patient once" "^2$" "$(get Home/DashBoard | grep -c EditNewPatient)"
-for p in Home/Index Home/AddNewPatient "Home/AddNewPatientTests?patient_id=1" Home/SearchExistPatient Home/UpdatePatientTests \
+for p in Home/Index Home/AddNewPatient "home/addnewpatienttests?patient_id=1" Home/SearchExistPatient Home/UpdatePatientTests \
     Home/AddPatient Home/AddPatientTests Home/SearchPatient Home/EditPatient Home/EditPatientTests; do
     check "page $p" "^200 $" "$(to "$p")"
 done

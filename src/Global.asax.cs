@@ -12,6 +12,7 @@ namespace Web_Project
             GlobalConfiguration.Configure(WebApiConfig.Register);
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
+            GlobalFilters.Filters.Add(new ViewNameCaseFilter()); // Mono's case-sensitive view lookups: see stubs/
         }
     }
 }
