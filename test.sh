@@ -21,6 +21,7 @@ check() { # what, regular expression, answer
 check "Index in the layout" "<title>Home - .*<nav>.*Login" "$(get Home/Index)"
 check "pages behind the login" "302 .*/Account/Login" "$(to Home/SearchExistPatient)"
 check "an action that throws" "<title>Error - .*an error occurred" "$(get Admin/specificTest)"
+check "the database is hidden" "^404 $" "$(to App_Data/Database1.sqlite)"
 check "Web API under /api/" '^\{"Message":"No HTTP resource' "$(get api/nothing)"
 for p in account/login Account/SignUp Home/SignUp Home/Login Account/ForgetPassword Account/UpdatePassword \
     Account/ContactUs Patient/Index; do
