@@ -11,7 +11,7 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 trap exit INT TERM
 SMTP=$(grep -o 'port="[0-9]*"' "$SITE/Web.config" | tr -dc 0-9)
 /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:$SMTP >> "$RUN/mail.log" 2>&1 &
-TMPDIR="$RUN/tmp" MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$((PORT + 1000)) > "$RUN/mono.log" 2>&1 &
+TMPDIR="$RUN/tmp" fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$((PORT + 1000)) > "$RUN/mono.log" 2>&1 &
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
 pid $RUN/nginx.pid;

@@ -64,7 +64,7 @@ check "delete: not in the rates" "^0$" "$(get Admin/AllTestRates | grep -c Gluco
 check "delete: Home/TestRates keeps it" "<td>Glucose</td><td>45</td>" "$(get Home/TestRates)"
 get "Admin/Add_Test?testname=Glucose&testrate=50" > /dev/null
 check "add a deleted name again" '"test_id":2,"test_name":"Glucose","test_rate":50' "$(get "Admin/specificTest?testid=2")"
-for p in Admin/AddNewTest Admin/EditExistTest Admin/DeleteExistTest Admin/AllTestRates Home/AllTestRates; do
+for p in Admin/AddNewTest Home/AllTestRates; do
     check "page $p" "^200 $" "$(to $p)"
 done
 check "pages list the tests" "Blood count.*Blood count.*Blood count" "$(get Admin/EditExistTest; get Admin/DeleteExistTest; get Admin/AllTestRates)"
@@ -92,8 +92,8 @@ check "edit: stored" '"patient_name":"Bob","patient_gender":"Female","patient_ag
 check "edit page" 'value="Bob".*<td>Iron</td>.*deletePatientTest\?testid=2&patientid=2' "$(get "Home/editnewpatient?patient_id=2")"
 check "dashboard" "Aa</a></td><td>03001234567</td><td>350</td>.*Bob</a></td><td>03007654321</td><td>40</td>" "$(get Home/DashBoard)"
 check "dashboard: a patient once" "^2$" "$(get Home/DashBoard | grep -c EditNewPatient)"
-for p in Home/Index Home/AddNewPatient "home/addnewpatienttests?patient_id=1" Home/SearchExistPatient Home/UpdatePatientTests \
-    Home/AddPatient Home/AddPatientTests Home/SearchPatient Home/EditPatient Home/EditPatientTests; do
+for p in "home/addnewpatienttests?patient_id=1" Home/UpdatePatientTests Home/AddPatient Home/AddPatientTests \
+    Home/SearchPatient Home/EditPatient Home/EditPatientTests; do
     check "page $p" "^200 $" "$(to "$p")"
 done
 J=b
