@@ -5,7 +5,7 @@ set -u; shopt -s nocasematch
 cd "$(dirname "$0")"
 dotnet build src -nologo -v q -clp:ErrorsOnly || exit 1
 T=$(mktemp -d); cp -r src "$T/site"; rm -f "$T/site/App_Data/"*.sqlite
-sed -i 's/port="2525"/port="3525"/' "$T/site/Web.config"
+sed -i 's/port="2525"/port="3525"/; s/"admin_passwd" value="admin"/"admin_passwd" value="s3cret"/' "$T/site/Web.config"
 PORT=8089 SITE="$T/site" RUN="$T/run" ./start.sh > "$T/start.log" 2>&1 &
 trap 'kill $!; wait; rm -rf "$T"' EXIT
 B=http://127.0.0.1:8089 J=a passed=0 failed=0
@@ -29,9 +29,9 @@ for p in account/login Account/SignUp Home/SignUp Home/Login Account/ForgetPassw
 done
 
 # accounts
-check "sign up: wrong admin password" "^\"Administrator Password is Incorrect.\"$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=x")"
+check "sign up: wrong admin password" "^\"Administrator Password is Incorrect.\"$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=admin")"
 check "sign up: no user then" "^true$" "$(get "Account/ifUsernameAvailable?user=ann")"
-check "sign up" "^true$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=admin")"
+check "sign up" "^true$" "$(get "Account/addAdmin?name=Ann&user=ann&pass=p1&color=red&admin_passwd=s3cret")"
 check "sign up: username taken" "^false$" "$(get "Account/ifUsernameAvailable?user=ann")"
 check "log in: wrong password" "^false$" "$(get "Account/authenticateUser?nam=ann&pwd=p2")"
 check "log in" "^true$" "$(get "Account/authenticateUser?nam=ann&pwd=p1")"
@@ -46,11 +46,15 @@ check "recovery: another username" "^false$" "$(get "Account/updatePasswrd?usern
 check "recovery: new password" "^true$" "$(get "Account/updatePasswrd?username=ann&pwd=p3")"
 check "recovery: old password refused" "^false$" "$(get "Account/authenticateUser?nam=ann&pwd=p1")"
 check "recovery: new password logs in" "^true$" "$(get "Account/authenticateUser?nam=ann&pwd=p3")"
+check "passwords are stored hashed" "^0$" "$(sqlite3 "$T/site/App_Data/Database1.sqlite" "select count(*) from users where password in ('p1', 'p3')")"
 check "contact us" "^true$" "$(get "Account/sendEmail?name=Ann&emailfrom=ann@example.org&subject=Hi&message=Results%20ready%3F")"
 sleep 1
 check "contact us: mail received" "Results ready\?.*ann@example.org" "$(cat "$T/run/mail.log")"
 
 # laboratory tests
+J=n
+check "lab tests: nobody logged in changes none" "^false false false$" "$(get "Admin/Add_Test?testname=X&testrate=1") $(get "Admin/updateTest?testid=1&testname=X&testrate=1") $(get "Admin/deleteTest?testid=1")"
+J=a
 check "add a test" "^true$" "$(get "Admin/Add_Test?testname=Blood%20count&testrate=100")"
 check "add a test: name taken" "^true$" "$(get "Admin/testAlreadyExist?testname=Blood%20count")"
 get "Admin/Add_Test?testname=Sugar&testrate=40" > /dev/null
@@ -97,10 +101,16 @@ for p in "home/addnewpatienttests?patient_id=1" Home/UpdatePatientTests Home/Add
     check "page $p" "^200 $" "$(to "$p")"
 done
 J=b
-get "Account/addAdmin?name=Cy&user=cy&pass=p&color=red&admin_passwd=admin" > /dev/null
+get "Account/addAdmin?name=Cy&user=cy&pass=p&color=red&admin_passwd=s3cret" > /dev/null
 get "Account/authenticateUser?nam=cy&pwd=p" > /dev/null
 check "search: another user sees none" '^\[\]$' "$(get "Home/getPatient?patient_name=")"
 check "search page: another user sees none" "^0$" "$(get Home/SearchExistPatient | grep -c Bob)"
+check "another user's patient: tests hidden, none added or removed" '^\[\] \[\] false 302 .*/home/SearchExistPatient$' "$(get "Home/getPatientTests?patient_id=1") $(get "Home/getPatientSpecificTests?patient_id=1&testname=") $(get "Home/addTestForPatient?patient_id=1&testid=2") $(to "Home/deletePatientTest?testid=1&patientid=1")"
+check "another user's patient: not opened or changed" "^302 .*/home/SearchExistPatient 302 .*/home/SearchExistPatient$" "$(to "Home/EditNewPatient?patient_id=1") $(to Home/EditNewPatient -d "patient_Id=1&patient_name=Cy&$P")"
+J=n
+check "patients: nobody logged in" "^false false false 302 .*/account/login$" "$(get "Home/getPatientTests?patient_id=1") $(get "Home/getPatientSpecificTests?patient_id=1&testname=") $(get "Home/addTestForPatient?patient_id=1&testid=2") $(to "Home/deletePatientTest?testid=1&patientid=1")"
+J=a
+check "the owner's patient is unchanged" '^\[\{"test_id":1,[^]]*\},\{"test_id":3,[^]]*\}\] \[\{"patient_Id":1,"patient_name":"Aa"' "$(get "Home/getPatientTests?patient_id=1") $(get "Home/getPatient?patient_name=a")"
 
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Helpers;
+using System.Web.Configuration;
 using Web_Project.Model;
 using System.Net;
 using System.Net.Mail;
@@ -72,7 +74,7 @@ namespace Web_Project.Controllers
             {
                 return Json(false, JsonRequestBehavior.AllowGet);
             }
-            updatepwd[0].password = passwrd;
+            updatepwd[0].password = Crypto.HashPassword(passwrd);
 
             if (db.SaveChanges() > 0)
             {
@@ -106,7 +108,7 @@ namespace Web_Project.Controllers
             foreach (var item in excelent)
                 {
 
-                 if (uname.Equals(item.username) && password.Equals(item.password))
+                 if (uname.Equals(item.username) && Crypto.VerifyHashedPassword(item.password, password))
                     {
 
                         isExist = true;// User Exist 
@@ -155,18 +157,20 @@ namespace Web_Project.Controllers
 
                 string body = bodyUser + emailfrom;
 
-                var smtp = new SmtpClient
+                using (var smtp = new SmtpClient
                 {
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,
                     Credentials = new NetworkCredential(from.Address, fromPassword)
-                };
-                var message = new MailMessage(from, to);
-                message.IsBodyHtml = true;
-                message.Subject = subjectUser;
-                message.Body = body;
-                smtp.Timeout = 200000;
-                smtp.Send(message);
+                })
+                using (var message = new MailMessage(from, to))
+                {
+                    message.IsBodyHtml = true;
+                    message.Subject = subjectUser;
+                    message.Body = body;
+                    smtp.Timeout = 200000;
+                    smtp.Send(message);
+                }
 
                 return Json(true, JsonRequestBehavior.AllowGet);
             }
@@ -199,14 +203,14 @@ namespace Web_Project.Controllers
         
             string admin_pass = Request["admin_passwd"]; // this field is not under user table ... ignore it
 
-            if (!admin_pass.Equals("admin")) // it will only match if admin password is correct...else simply retrun false
+            if (!admin_pass.Equals(WebConfigurationManager.AppSettings["admin_passwd"])) // it will only match if admin password is correct...else simply retrun false
                 return Json("Administrator Password is Incorrect.", JsonRequestBehavior.AllowGet); // Return Json False
 
             user u = new user(); // Instance of User Model
 
             u.name = (Request["name"]);
             u.username = Request["user"];
-            u.password = Request["pass"];
+            u.password = Crypto.HashPassword(Request["pass"]);
             u.fav_color = Request["color"];
 
 

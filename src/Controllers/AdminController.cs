@@ -47,6 +47,9 @@ namespace Web_Project.Controllers
         //post after clicking save(to add a new entry)
         public JsonResult Add_Test()
         {
+            if (Session["username"] == null)
+                return Json(false, JsonRequestBehavior.AllowGet);
+
             string temp1 = Request["testname"];
 
             var another = from t in db.test_table
@@ -68,7 +71,7 @@ namespace Web_Project.Controllers
 
                 foreach (var item in simp)
                 {
-                    counter = item.test_id;
+                    counter = Math.Max(counter, item.test_id);
                 }
                 t.test_id = ++counter;
                 t.isAvailable = "y";
@@ -150,6 +153,9 @@ namespace Web_Project.Controllers
         //save updated data to database
         public JsonResult updateTest()
         {
+            if (Session["username"] == null)
+                return Json(false, JsonRequestBehavior.AllowGet);
+
             int id = int.Parse(Request["testid"]);
             test_table test = db.test_table.Find(id);
 
@@ -177,6 +183,9 @@ namespace Web_Project.Controllers
         //delete a test in database
         public JsonResult deleteTest()
         {
+            if (Session["username"] == null)
+                return Json(false, JsonRequestBehavior.AllowGet);
+
             int id = int.Parse(Request["testid"]);
             test_table test = db.test_table.Find(id);
 

@@ -63,7 +63,7 @@ namespace Web_Project.Controllers
 
                 db.patients.Add(p);
                 db.SaveChanges();
-                int max = db.patients.Max(m => m.patient_Id);
+                int max = p.patient_Id;
                 return RedirectToAction("addnewpatienttests", new { patient_id = max, patient_name=p.patient_name });
             }
             p.patient_phone = "";
@@ -84,9 +84,18 @@ namespace Web_Project.Controllers
 
         public JsonResult addTestForPatient()
         {
+            if (Session["username"] == null)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+            int user_id = Int32.Parse(Session["user_id"].ToString());
             Table t = new Table();
             t.patient_id = Int32.Parse(Request["patient_id"]);
             t.test_id = Int32.Parse(Request["testid"]);
+            if (!db.patients.Any(p => p.patient_Id == t.patient_id && p.addedby == user_id))
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
             test_table tes = db.test_table.Find(t.test_id);
             t.test_rate = tes.test_rate;
             t.test_name = tes.test_name;
@@ -103,10 +112,15 @@ namespace Web_Project.Controllers
 
         public JsonResult getPatientTests()
         {
+            if (Session["username"] == null)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+            int user_id = Int32.Parse(Session["user_id"].ToString());
             int id = Int32.Parse(Request["patient_id"]);
             var query = from p in db.patients
                         join t in db.Tables on p.patient_Id equals t.patient_id
-                        where p.patient_Id == id
+                        where p.patient_Id == id && p.addedby == user_id
                         select new
                         {
                             test_id = t.test_id,
@@ -119,11 +133,16 @@ namespace Web_Project.Controllers
 
         public JsonResult getPatientSpecificTests()
         {
+            if (Session["username"] == null)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+            int user_id = Int32.Parse(Session["user_id"].ToString());
             int id = Int32.Parse(Request["patient_id"]);
             string testname = Request["testname"];
             var query = from p in db.patients
                         join t in db.Tables on p.patient_Id equals t.patient_id
-                        where p.patient_Id == id && t.test_name.StartsWith(testname)
+                        where p.patient_Id == id && p.addedby == user_id && t.test_name.StartsWith(testname)
                         select new
                         {
                             test_id = t.test_id,
@@ -136,9 +155,18 @@ namespace Web_Project.Controllers
 
         public ActionResult deletePatientTest()
         {
+            if (Session["username"] == null)
+            {
+                return RedirectToAction("login", "account");
+            }
+            int user_id = Int32.Parse(Session["user_id"].ToString());
             int id = Int32.Parse(Request["testid"]);
             int id1 = Int32.Parse(Request["patientid"]);
             Table t = db.Tables.Find(id);
+            if (!db.patients.Any(p => p.patient_Id == t.patient_id && p.addedby == user_id))
+            {
+                return RedirectToAction("SearchExistPatient", "home");
+            }
             db.Tables.Remove(t);
             db.SaveChanges();
             return RedirectToAction("editnewpatient", new { patient_id = id1 });
@@ -157,7 +185,7 @@ namespace Web_Project.Controllers
             int patient_id = Int32.Parse(Request["patient_id"]);
 
             patient p1 = db.patients.Find(patient_id);
-            if (p1 == null)
+            if (p1 == null || p1.addedby != Int32.Parse(Session["user_id"].ToString()))
             {
                 return RedirectToAction("SearchExistPatient", "home");
             }
@@ -188,6 +216,10 @@ namespace Web_Project.Controllers
                     return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
                 }
                 patient p3 = db.patients.Find(p.patient_Id);
+                if (p3.addedby != Int32.Parse(Session["user_id"].ToString()))
+                {
+                    return RedirectToAction("SearchExistPatient", "home");
+                }
                 p3.date = (DateTime.Now).ToString("yyyy-MM-dd");
                 p3.patient_name = p.patient_name;
                 p3.patient_phone = p.patient_phone;
