@@ -104,8 +104,8 @@ namespace Web_Project.Controllers
             string password = Request["pwd"]; // Getting Password From Post
             Boolean isExist = false;
 
-            List<user> excelent = db.users.ToList();
-            foreach (var item in excelent)
+            List<user> users = db.users.ToList();
+            foreach (var item in users)
                 {
 
                  if (uname.Equals(item.username) && Crypto.VerifyHashedPassword(item.password, password))
@@ -174,9 +174,9 @@ namespace Web_Project.Controllers
 
                 return Json(true, JsonRequestBehavior.AllowGet);
             }
-            catch (Exception wwww)
+            catch (Exception ex)
             {
-                Console.WriteLine("Error : " + wwww);
+                Console.WriteLine("Error : " + ex);
                 return Json(false, JsonRequestBehavior.AllowGet);
             }
 
@@ -187,13 +187,13 @@ namespace Web_Project.Controllers
         {
             string uname = Request["user"]; // Getting UserName From Post
 
-            List<user> excelent = db.users.Where(s => s.username == uname).ToList();
+            List<user> users = db.users.Where(s => s.username == uname).ToList();
 
             bool isAvailable = true; // username is unique
-            if (excelent.Count != 0)
+            if (users.Count != 0)
                 isAvailable = false; // username is not unique
 
-            return Json(isAvailable, JsonRequestBehavior.AllowGet); ; // return isAvaiable
+            return Json(isAvailable, JsonRequestBehavior.AllowGet); // return isAvaiable
         }
 
 
@@ -208,7 +208,7 @@ namespace Web_Project.Controllers
 
             user u = new user(); // Instance of User Model
 
-            u.name = (Request["name"]);
+            u.name = Request["name"];
             u.username = Request["user"];
             u.password = Crypto.HashPassword(Request["pass"]);
             u.fav_color = Request["color"];
