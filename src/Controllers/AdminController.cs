@@ -26,7 +26,7 @@ namespace Web_Project.Controllers
        // because test name will allays b unique
         public JsonResult testAlreadyExist()
         {
-            string temp = Request["testname"];
+            string testname = Request["testname"];
 
             var result = from t in db.test_table
                          where t.isAvailable == "y"
@@ -34,7 +34,7 @@ namespace Web_Project.Controllers
 
             foreach(var item in result)
             {
-                if (item.test_name.Equals(temp )){
+                if (item.test_name.Equals(testname)){
                    return Json(true, JsonRequestBehavior.AllowGet);
                 }
             }
@@ -50,26 +50,26 @@ namespace Web_Project.Controllers
             if (Session["username"] == null)
                 return Json(false, JsonRequestBehavior.AllowGet);
 
-            string temp1 = Request["testname"];
+            string testname = Request["testname"];
 
-            var another = from t in db.test_table
-                          where t.isAvailable == "n" && t.test_name == temp1
+            var deleted = from t in db.test_table
+                          where t.isAvailable == "n" && t.test_name == testname
                           select t;
-            List<test_table> another_result = another.ToList();
+            List<test_table> deleted_result = deleted.ToList();
 
             //means fresh entry
-            if(another_result.Count == 0)
+            if(deleted_result.Count == 0)
             {
                 test_table t = new test_table();
                 t.test_name = Request["testname"];
                 t.test_rate = int.Parse(Request["testrate"]);
 
 
-                List<test_table> simp = db.test_table.ToList();
+                List<test_table> tests = db.test_table.ToList();
 
                 int counter = 0;
 
-                foreach (var item in simp)
+                foreach (var item in tests)
                 {
                     counter = Math.Max(counter, item.test_id);
                 }
@@ -84,7 +84,7 @@ namespace Web_Project.Controllers
 
             else
             {
-                test_table t = db.test_table.Find(another_result[0].test_id);
+                test_table t = db.test_table.Find(deleted_result[0].test_id);
                 t.isAvailable = "y";
                 t.test_name = Request["testname"];
                 t.test_rate = int.Parse(Request["testrate"]);
@@ -119,8 +119,8 @@ namespace Web_Project.Controllers
         //post after clicking update(to uplate an entry)
         public JsonResult Edit_Test()
         {
-            string temp = Request["testname"];
-            if (temp.Equals(""))
+            string testname = Request["testname"];
+            if (testname.Equals(""))
             {
                 var result = from s in db.test_table
                              where s.isAvailable == "y" 
@@ -130,18 +130,18 @@ namespace Web_Project.Controllers
                 return Json(res, JsonRequestBehavior.AllowGet);
             }
 
-            var result1 = db.test_table.Where(s => s.test_name.StartsWith(temp) && s.isAvailable == "y");
+            var matches = db.test_table.Where(s => s.test_name.StartsWith(testname) && s.isAvailable == "y");
 
-            return Json(result1, JsonRequestBehavior.AllowGet);
+            return Json(matches, JsonRequestBehavior.AllowGet);
         }
 
         //fetch all data of selection of edit test page
         public JsonResult specificTest()
         {
 
-            int temp = int.Parse(Request["testid"]);
+            int testid = int.Parse(Request["testid"]);
 
-            test_table result = db.test_table.Find(temp);
+            test_table result = db.test_table.Find(testid);
             if (result == null || result.isAvailable != "y")
             {
                 return Json(false, JsonRequestBehavior.AllowGet);
