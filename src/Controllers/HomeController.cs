@@ -53,7 +53,7 @@ namespace Web_Project.Controllers
             }
             if (ModelState.IsValid)
             {
-                p.date = (DateTime.Now).ToString("yyyy-MM-dd");
+                p.date = DateTime.Now.ToString("yyyy-MM-dd");
                 p.addedby = Int32.Parse(Session["user_id"].ToString());
 
                 if (p.patient_phone.Length != 11 || p.patient_age>150)
@@ -63,8 +63,7 @@ namespace Web_Project.Controllers
 
                 db.patients.Add(p);
                 db.SaveChanges();
-                int max = p.patient_Id;
-                return RedirectToAction("addnewpatienttests", new { patient_id = max, patient_name=p.patient_name });
+                return RedirectToAction("addnewpatienttests", new { patient_id = p.patient_Id, patient_name=p.patient_name });
             }
             p.patient_phone = "";
 
@@ -96,9 +95,9 @@ namespace Web_Project.Controllers
             {
                 return Json(false, JsonRequestBehavior.AllowGet);
             }
-            test_table tes = db.test_table.Find(t.test_id);
-            t.test_rate = tes.test_rate;
-            t.test_name = tes.test_name;
+            test_table test = db.test_table.Find(t.test_id);
+            t.test_rate = test.test_rate;
+            t.test_name = test.test_name;
             db.Tables.Add(t);
             if (db.SaveChanges() > 0)
             {
@@ -161,7 +160,7 @@ namespace Web_Project.Controllers
             }
             int user_id = Int32.Parse(Session["user_id"].ToString());
             int id = Int32.Parse(Request["testid"]);
-            int id1 = Int32.Parse(Request["patientid"]);
+            int patient_id = Int32.Parse(Request["patientid"]);
             Table t = db.Tables.Find(id);
             if (!db.patients.Any(p => p.patient_Id == t.patient_id && p.addedby == user_id))
             {
@@ -169,7 +168,7 @@ namespace Web_Project.Controllers
             }
             db.Tables.Remove(t);
             db.SaveChanges();
-            return RedirectToAction("editnewpatient", new { patient_id = id1 });
+            return RedirectToAction("editnewpatient", new { patient_id = patient_id });
         }
 
         public ActionResult EditNewPatient()
@@ -184,17 +183,16 @@ namespace Web_Project.Controllers
             }
             int patient_id = Int32.Parse(Request["patient_id"]);
 
-            patient p1 = db.patients.Find(patient_id);
-            if (p1 == null || p1.addedby != Int32.Parse(Session["user_id"].ToString()))
+            patient p = db.patients.Find(patient_id);
+            if (p == null || p.addedby != Int32.Parse(Session["user_id"].ToString()))
             {
                 return RedirectToAction("SearchExistPatient", "home");
             }
-            List<Table> tes = db.Tables.Where(pat => pat.patient_id == patient_id).ToList();
-            patientsandtests t1 = new patientsandtests();
-            t1.p = new patient();
-            t1.p = p1;
-            t1.t = tes;
-            return View(t1);
+            List<Table> tests = db.Tables.Where(pat => pat.patient_id == patient_id).ToList();
+            patientsandtests model = new patientsandtests();
+            model.p = p;
+            model.t = tests;
+            return View(model);
         }
 
 
@@ -215,16 +213,16 @@ namespace Web_Project.Controllers
                 {
                     return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
                 }
-                patient p3 = db.patients.Find(p.patient_Id);
-                if (p3.addedby != Int32.Parse(Session["user_id"].ToString()))
+                patient stored = db.patients.Find(p.patient_Id);
+                if (stored.addedby != Int32.Parse(Session["user_id"].ToString()))
                 {
                     return RedirectToAction("SearchExistPatient", "home");
                 }
-                p3.date = (DateTime.Now).ToString("yyyy-MM-dd");
-                p3.patient_name = p.patient_name;
-                p3.patient_phone = p.patient_phone;
-                p3.patient_gender = p.patient_gender;
-                p3.patient_age = p.patient_age;
+                stored.date = DateTime.Now.ToString("yyyy-MM-dd");
+                stored.patient_name = p.patient_name;
+                stored.patient_phone = p.patient_phone;
+                stored.patient_gender = p.patient_gender;
+                stored.patient_age = p.patient_age;
                 db.SaveChanges();
                 return RedirectToAction("editnewpatient", new { patient_id = p.patient_Id });
             }
@@ -264,8 +262,8 @@ namespace Web_Project.Controllers
                 List<patient> p = db.patients.Where(s => s.addedby == user_id).ToList();
                 return Json(p, JsonRequestBehavior.AllowGet);
             }
-            var ee = db.patients.Where(s => s.patient_name.StartsWith(patient_name) && s.addedby == user_id);
-            return Json(ee, JsonRequestBehavior.AllowGet);
+            var matches = db.patients.Where(s => s.patient_name.StartsWith(patient_name) && s.addedby == user_id);
+            return Json(matches, JsonRequestBehavior.AllowGet);
         }
 
 
@@ -300,20 +298,20 @@ namespace Web_Project.Controllers
                          select new { amount = g.Sum(t => t.test_rate) };
 
 
-            var query3 = query.ToList();
-            var query4 = query2.ToList();
-            List<Model.dashboard> d = new List<Model.dashboard>();
-            var times = query3.Zip(query4, (n, w) => new { data1 = n, data = w });
-            foreach (var item in times)
+            var patients = query.ToList();
+            var amounts = query2.ToList();
+            List<dashboard> d = new List<dashboard>();
+            var pairs = patients.Zip(amounts, (n, w) => new { row = n, total = w });
+            foreach (var item in pairs)
             {
                 dashboard t = new dashboard();
                 t.p = new patient();
-                t.p.patient_Id = item.data1.p.patient_Id;
-                t.p.patient_name = item.data1.p.patient_name;
-                t.p.patient_phone = item.data1.p.patient_phone;
-                t.p.patient_age = item.data1.p.patient_age;
-                t.p.patient_gender = item.data1.p.patient_gender;
-                t.amount = (int)item.data.amount;
+                t.p.patient_Id = item.row.p.patient_Id;
+                t.p.patient_name = item.row.p.patient_name;
+                t.p.patient_phone = item.row.p.patient_phone;
+                t.p.patient_age = item.row.p.patient_age;
+                t.p.patient_gender = item.row.p.patient_gender;
+                t.amount = (int)item.total.amount;
                 d.Add(t);
             }
             return View(d);
